@@ -1,0 +1,5 @@
+namespace CrimsonUtility.Services;
+
+public class GolemService
+{
+}
