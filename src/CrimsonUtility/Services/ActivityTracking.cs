@@ -80,9 +80,7 @@ public static class ActivityTracking
     /// </summary>
     public static string GetWeekKey(DateTime date)
     {
-        var culture = CultureInfo.InvariantCulture;
-        var calendar = culture.Calendar;
-        var weekOfYear = calendar.GetWeekOfYear(date, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
+        var weekOfYear = ISOWeek.GetWeekOfYear(date);
         var year = date.Year;
 
         // Handle year boundary weirdness
