@@ -86,8 +86,9 @@ namespace VAMP.Utilities
 
         public static bool TryGetComponent<T>(Entity entity, out T component)
         {
-            component = Has<T>(entity) ? Read<T>(entity) : default;
-            return Has<T>(entity);
+            bool has = Has<T>(entity);
+            component = has ? Read<T>(entity) : default;
+            return has;
         }
 
         public static void Write<T>(Entity entity, T component) => Core.EntityManager.SetComponentData(entity, component);
