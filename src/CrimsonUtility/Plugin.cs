@@ -12,7 +12,7 @@ using CrimsonUtility.Structs;
 namespace CrimsonUtility;
 
 
-[BepInPlugin("CrimsonUtility", "CrimsonUtility", PluginInfo.PLUGIN_VERSION)]
+[BepInPlugin(PluginInfo.PLUGIN_GUID, PluginInfo.PLUGIN_NAME, PluginInfo.PLUGIN_VERSION)]
 [BepInDependency("VAMP", BepInDependency.DependencyFlags.HardDependency)]
 [BepInDependency("gg.deca.VampireCommandFramework", BepInDependency.DependencyFlags.HardDependency)]
 public class Plugin : BasePlugin
