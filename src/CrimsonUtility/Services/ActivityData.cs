@@ -29,9 +29,7 @@ public class ActivityData
             return;
         }
 
-        TimeSpan difference = DateTime.Now - login;
-        double daySeconds = difference.TotalSeconds;
-        seconds += daySeconds; 
+        seconds += (DateTime.Now - login).TotalSeconds;
 
         // Going offline closes the session. Staying online restarts it at now so the same span is
         // never added twice.
