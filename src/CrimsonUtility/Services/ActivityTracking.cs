@@ -20,7 +20,7 @@ namespace CrimsonUtility.Services;
 /// </summary>
 public static class ActivityTracking
 {
-    public static string ActivityFile = Path.Combine(Plugin.ConfigFiles, $"activity_tracking.json");
+    public static string ActivityFile = Path.Combine(Plugin.ConfigFiles, "activity_tracking.json");
     
     /// <summary>
     /// On each save, weeks older than the week of the date this many weeks ago are removed.
