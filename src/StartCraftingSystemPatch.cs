@@ -37,14 +37,12 @@ static class StartCraftingSystemPatch
 
         // Allocated with Allocator.Temp, so it must be disposed at the end of this method.
         var entities = __instance._StartCraftItemEventQuery.ToEntityArray(Allocator.Temp);
-        StartCraftItemEvent startCraftItemEvent = default;
-        FromCharacter fromCharacter = default;
 
         foreach (Entity entity in entities)
         {
             DevUtil.Dump(entity, "CraftStart.txt");
-            if (EntityUtil.TryGetComponent(entity, out startCraftItemEvent)
-                && EntityUtil.TryGetComponent(entity, out fromCharacter))
+            if (EntityUtil.TryGetComponent(entity, out StartCraftItemEvent startCraftItemEvent)
+                && EntityUtil.TryGetComponent(entity, out FromCharacter fromCharacter))
             {
                 PrefabGUID recipeId = startCraftItemEvent.RecipeId;
                 GetItemFromRecipePrefab(VAMP.Core.SystemService.PrefabCollectionSystem._PrefabGuidToEntityMap.ContainsKey(recipeId) ? VAMP.Core.SystemService.PrefabCollectionSystem._PrefabGuidToEntityMap[recipeId] : Entity.Null);
@@ -90,9 +88,7 @@ static class StartCraftingSystemPatch
     {
         if (EntityUtil.Exists(recipePrefab) && EntityUtil.Has<RecipeData>(recipePrefab))
         {
-            var recipeOutputItems = EntityUtil.ReadBuffer<RecipeOutputBuffer>(recipePrefab);
-            var recipeOutputItem = recipeOutputItems[0];
-            return recipeOutputItem.Guid;
+            return EntityUtil.ReadBuffer<RecipeOutputBuffer>(recipePrefab)[0].Guid;
         }
 
         return PrefabGUID.Empty;
